@@ -6,7 +6,6 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
-using Garlanix.Download_Wizard;
 using Microsoft.CSharp;
 using Xunit;
 
