@@ -294,9 +294,8 @@ namespace Garlanix.Download_Wizard
 
 				strTo = m_LocalFile;
   
-                BinaryWriter writer = new BinaryWriter(new FileStream(strTo, FileMode.Create));
-                writer.Write(dataDownloaded);
-                writer.Close();
+                using (BinaryWriter writer = new BinaryWriter(new FileStream(strTo, FileMode.Create)))
+                    writer.Write(dataDownloaded);
 
 				bDownload_Complete = true;
 				label_Download_Complete.Text = "Download Complete. Please press the Install button.";
@@ -312,7 +311,7 @@ namespace Garlanix.Download_Wizard
 
 
             }
-            catch{}
+            catch (Exception ex) { MessageBox.Show(ex.Message); }
 
         }
 
@@ -357,6 +356,8 @@ namespace Garlanix.Download_Wizard
 		{
 			try
 			{
+				if (m_Tread != null && m_Tread.IsAlive)
+					return;
 				DownloadThread thread = new DownloadThread();
 				thread.DownloadUrl = m_URL;
   
@@ -364,6 +365,7 @@ namespace Garlanix.Download_Wizard
 				thread.ProgressCallback += new DownloadProgressHandler(DownloadProgressCallback);
 
 				m_Tread = new Thread(new ThreadStart(thread.Download));
+				m_Tread.IsBackground = true;
 				m_Tread.Start();
 			}
 			catch{}
@@ -376,7 +378,7 @@ namespace Garlanix.Download_Wizard
 				System.Diagnostics.Process.Start( m_LocalFile );
 				System.Environment.Exit (0);
 			}
-			catch{}
+			catch (Exception ex) { MessageBox.Show(ex.Message); }
 		}
 
 		private void pbStart_Setup_Click_1(object sender, System.EventArgs e)
