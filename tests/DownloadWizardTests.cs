@@ -206,7 +206,7 @@ namespace Garlanix.Download_Wizard.Tests
 		}
 
 		[Fact]
-		public void FailedRequestsReturnWithoutCompleting()
+		public void FailedOrCutShortRequestsReturnWithoutCompleting()
 		{
 			using (Server server = new Server(response => response.StatusCode = 404))
 			{
@@ -214,6 +214,12 @@ namespace Garlanix.Download_Wizard.Tests
 				Assert.Empty(Fetch(server.Url + "missing.exe", out completed));
 				Assert.Null(completed);
 				Assert.Empty(Fetch("http://127.0.0.1:" + Server.FreePort() + "/refused.exe", out completed));
+				Assert.Null(completed);
+			}
+			using (Server server = new Server(response => { response.ContentLength64 = 100000; response.OutputStream.Write(new byte[1000], 0, 1000); response.Abort(); }))
+			{
+				byte[] completed;
+				Fetch(server.Url + "cut-short.exe", out completed);
 				Assert.Null(completed);
 			}
 		}
