@@ -19,7 +19,7 @@ namespace Garlanix.Download_Wizard
         private System.Windows.Forms.PictureBox pictureBox1;
         private System.Windows.Forms.Label tbProduct;
         private System.Windows.Forms.Label tbVersion;
-		private System.Threading.Thread m_Tread;
+		private System.Threading.Thread m_Thread;
 		private System.Windows.Forms.Label label_Download_Complete;
 		private System.Windows.Forms.Button pbCancel;
 		private System.Windows.Forms.Button pbDownload;
@@ -319,8 +319,8 @@ namespace Garlanix.Download_Wizard
 		{
 			try
 			{
-				if (m_Tread != null)
-					m_Tread.Abort();
+				if (m_Thread != null)
+					m_Thread.Abort();
 				System.Environment.Exit (0);
 			}
 			catch{}
@@ -356,7 +356,7 @@ namespace Garlanix.Download_Wizard
 		{
 			try
 			{
-				if (m_Tread != null && m_Tread.IsAlive)
+				if (m_Thread != null && m_Thread.IsAlive)
 					return;
 				DownloadThread thread = new DownloadThread();
 				thread.DownloadUrl = m_URL;
@@ -364,9 +364,9 @@ namespace Garlanix.Download_Wizard
 				thread.CompleteCallback += new DownloadCompleteHandler(DownloadCompleteCallback);
 				thread.ProgressCallback += new DownloadProgressHandler(DownloadProgressCallback);
 
-				m_Tread = new Thread(new ThreadStart(thread.Download));
-				m_Tread.IsBackground = true;
-				m_Tread.Start();
+				m_Thread = new Thread(new ThreadStart(thread.Download));
+				m_Thread.IsBackground = true;
+				m_Thread.Start();
 			}
 			catch{}
 		}
