@@ -290,11 +290,7 @@ namespace Garlanix.Download_Wizard
                     totalBytesTextBox.Text = bytesDownloadedTextBox.Text;
                 }
 
-				string  strTo = @"";
-
-				strTo = m_LocalFile;
-  
-                using (BinaryWriter writer = new BinaryWriter(new FileStream(strTo, FileMode.Create)))
+                using (BinaryWriter writer = new BinaryWriter(new FileStream(m_LocalFile, FileMode.Create)))
                     writer.Write(dataDownloaded);
 
 				bDownload_Complete = true;
